@@ -180,6 +180,12 @@ namespace KBiRHFitBD.Tests
                 Thread.Sleep(2500);
                 Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
                 Assert.Equal(3, servidor.Registro.Count(l => l.Contains("ProgramLogin")));
+
+                // Sin servidor el login de la reconexion falla: es COMException, no se reintenta sin sesion
+                servidor.Detener();
+                Thread.Sleep(2500);
+                ex = Assert.Throws<COMException>(() => cliente.AS_GetRecords("Empleados", -1, out recsOut, 0, "", ref parametros, ref ownerData));
+                Assert.Contains("net.tcp://localhost", ex.Message);
             }
             finally
             {

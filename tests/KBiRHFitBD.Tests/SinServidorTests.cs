@@ -23,13 +23,13 @@ namespace KBiRHFitBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_SinServidor_DevuelveCeroConElErrorDeComunicacion()
+        public void ProgramLogin_SinServidor_DevuelveUnoConElErrorDeComunicacion()
         {
             KBiRHFit cliente = ClienteSinServidor();
 
             int resultado = cliente.ProgramLogin(new object[] { "ADMIN" }, out object dataOut, out string txtError);
 
-            Assert.Equal(0, resultado);
+            Assert.Equal(1, resultado);
             Assert.False(string.IsNullOrEmpty(txtError));
             Assert.Contains("net.tcp://localhost", txtError);
         }

@@ -65,21 +65,14 @@ namespace KBiRHFitBD
                     return result;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
                 // Es posible que se halla cerrado la conexion y se intente actualizar
                 // los datos de un cds, cuando detecta la excepcion de comunicacion, reestablece
-                // los valores del proveedor del servidor y vuelve a realizar la transacccion
+                // los valores del proveedor del servidor; no vuelve a realizar la transacccion,
+                // el servidor pudo haberla aplicado ya
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return result;
-                }
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -356,13 +349,13 @@ namespace KBiRHFitBD
             {
                 p_data_out = 0;
                 p_txtError = commEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException te)
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -587,16 +580,12 @@ namespace KBiRHFitBD
                 pDataOUT = msgRtn;
                 return iRtn;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                // Tiempo de espera de la tarea excedido...
+                // Tiempo de espera de la tarea excedido... el servidor pudo haberla ejecutado: no se reenvia
                 InicializaServer();
 
-                object[] parametros = (object[])pDataIN;
-                object[] msgRtn;
-                int iRtn = com.EjecutarSQL(parametros, out msgRtn, out pStError);
-                pDataOUT = msgRtn;
-                return iRtn;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

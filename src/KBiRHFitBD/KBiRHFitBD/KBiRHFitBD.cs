@@ -20,10 +20,10 @@ namespace KBiRHFitBD
         {}
 
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_servidor, g_puerto;
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -601,11 +601,11 @@ namespace KBiRHFitBD
         }
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IKBiRHFitWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new ServiceWrapper<ServiceReference.IKBiRHFitWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public void Dispose()

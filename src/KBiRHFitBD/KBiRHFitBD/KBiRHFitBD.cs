@@ -499,9 +499,7 @@ namespace KBiRHFitBD
             // Llamada al server de WCF
             try
             {
-                int iRtn = com.GenerarRMT(ObjReceptor);
-
-                return iRtn;
+                return com.GenerarRMT(ObjReceptor);
             }
             catch (FaultException faultEx)
             {
